@@ -1,0 +1,9 @@
+namespace NorroRa
+{
+    /// <summary>
+    /// An ingest option returned by the API.
+    /// </summary>
+    public class NorroRaIngest
+    {
+    }
+}
