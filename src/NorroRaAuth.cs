@@ -279,6 +279,8 @@ namespace NorroRa
     {
       bool retVal = true;
       bool authResetNeeded = false;
+      // a stop cancels only the go-live that it interrupts
+      streamStopSignaled = false;
 
       LoadTokenCredentials();
       if (!base.GetRtmp(streamArgs))
@@ -359,7 +361,7 @@ namespace NorroRa
         Utility.WriteToDebugView(data, "devdebug");
       }
 
-      return retVal;
+      return retVal && SetPeakBitrate(streamArgs);
     }
 
     /// <summary>
