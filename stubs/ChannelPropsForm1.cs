@@ -309,7 +309,7 @@ namespace SplitMediaLabs.Xsplit.AddinFramework
             this.isNVHevc = this.vCodecKey.StartsWith("libhevcnvext");
             this.isQS2 = this.vCodecKey.StartsWith("libh264qs2ext");
             this.isQS2Hevc = this.vCodecKey.StartsWith("libhevcqs2ext");
-            if (this.Channel != null)
+            if (!this.isDataBindingCodecList)
             {
                 this.Channel.VCodec = this.vCodecKey;
             }

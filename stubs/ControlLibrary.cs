@@ -82,7 +82,7 @@ namespace XSplit.ControlLibrary
                 DialogResult dr = box.ShowDialog(owner);
                 foreach (Control button in box._buttons.Controls)
                 {
-                    if (button is Button && ((Button)button).DialogResult == dr) { result = button.Text; }
+                    if (dr.Equals(button.Tag)) { result = button.Text; }
                 }
                 return dr;
             }
@@ -94,8 +94,12 @@ namespace XSplit.ControlLibrary
             for (int i = results.Length - 1; i >= 0; i--)
             {
                 DialogResult value = results[i];
-                Button button = new Button { Text = value.ToString(), DialogResult = value, Name = value.ToString().ToLowerInvariant() + "Button" };
-                button.Click += delegate { this._answered = true; };
+                Button button = new Button { Text = value.ToString(), Tag = value, Name = value.ToString().ToLowerInvariant() + "Button" };
+                button.Click += delegate
+                {
+                    this._answered = true;
+                    this.DialogResult = value;
+                };
                 this._buttons.Controls.Add(button);
             }
             this.AcceptButton = (Button)this._buttons.Controls[this._buttons.Controls.Count - 1];
