@@ -18,32 +18,38 @@ namespace NorroRa.Example
         {
             Application.EnableVisualStyles();
             AddinHost host = new AddinHost();
-            using (NorroRaProps props = new NorroRaProps(new ChannelPropsArgs(host, new Channel())))
+            Channel channel = new Channel();
+            // Each channel saved with OK goes live; then its properties open again, as when the user
+            // edits the channel. Cancel ends.
+            while (true)
             {
-                if (props.ShowDialog() != DialogResult.OK)
+                using (NorroRaProps props = new NorroRaProps(new ChannelPropsArgs(host, channel)))
                 {
-                    Console.WriteLine("Cancelled");
-                    return;
-                }
+                    if (props.ShowDialog() != DialogResult.OK)
+                    {
+                        Console.WriteLine("Cancelled");
+                        return;
+                    }
 
-                Channel channel = props.Channel;
-                Console.WriteLine("DisplayName: {0}", channel.DisplayName);
-                Console.WriteLine("StreamName: {0}", channel.StreamName);
-                Console.WriteLine("CheckRtmp: {0}", props.StreamAuth.CheckRtmp());
+                    channel = props.Channel;
+                    Console.WriteLine("DisplayName: {0}", channel.DisplayName);
+                    Console.WriteLine("StreamName: {0}", channel.StreamName);
+                    Console.WriteLine("CheckRtmp: {0}", props.StreamAuth.CheckRtmp());
 
-                StartStreamArgs ingestArgs = new StartStreamArgs(channel);
-                props.StreamAuth.OnBeforeGetBestLocationAsync(ingestArgs);
-                Console.WriteLine("Ingests: {0}", string.Join(", ", ingestArgs.Ingests.Select(i => i.Key + " = " + i.Value)));
+                    StartStreamArgs ingestArgs = new StartStreamArgs(channel);
+                    props.StreamAuth.OnBeforeGetBestLocationAsync(ingestArgs);
+                    Console.WriteLine("Ingests: {0}", string.Join(", ", ingestArgs.Ingests.Select(i => i.Key + " = " + i.Value)));
 
-                StartStreamArgs streamArgs = new StartStreamArgs(channel);
-                if (props.StreamAuth.GetRtmp(streamArgs))
-                {
-                    Console.WriteLine("RtmpUrl: {0}", channel.RtmpUrl);
-                    Console.WriteLine("bv: {0}", channel.GetRtmpConfig("bv"));
-                }
-                else
-                {
-                    Console.WriteLine("Go-live failed: {0}", streamArgs.Exception == null ? "(no message)" : streamArgs.Exception.Message);
+                    StartStreamArgs streamArgs = new StartStreamArgs(channel);
+                    if (props.StreamAuth.GetRtmp(streamArgs))
+                    {
+                        Console.WriteLine("RtmpUrl: {0}", channel.RtmpUrl);
+                        Console.WriteLine("bv: {0}", channel.GetRtmpConfig("bv"));
+                    }
+                    else
+                    {
+                        Console.WriteLine("Go-live failed: {0}", streamArgs.Exception == null ? "(no message)" : streamArgs.Exception.Message);
+                    }
                 }
             }
         }
