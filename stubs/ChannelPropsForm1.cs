@@ -138,7 +138,6 @@ namespace SplitMediaLabs.Xsplit.AddinFramework
             this.btnOK.Click += this.btnOK_Click;
             this.cboCodec.SelectedIndexChanged += this.cboCodec_SelectedIndexChanged;
             this.lblTestBW.LinkClicked += delegate { this.TestBandwidth(); };
-            this.lnkSignUpHere.LinkClicked += delegate { System.Diagnostics.Process.Start((string)this.lnkSignUpHere.Tag); };
             this.txtUsername.Validated += this.txtUsername_Validated;
             this.txtUsername.TextChanged += this.txtUsername_TextChanged;
         }
