@@ -458,7 +458,7 @@ namespace NorroRa
                 {
                     if (resetToDefault)
                     {
-                        Channel channelDefaultsFtl = isNV2 ? this.ChannelDefaultsFtlNvenc : (isQS2 || isQS2Hevc ? this.ChannelDefaultsFtlQs : this.ChannelDefaultsFtlX264);
+                        Channel channelDefaultsFtl = isNV2 || isNVHevc ? this.ChannelDefaultsFtlNvenc : (isQS2 || isQS2Hevc ? this.ChannelDefaultsFtlQs : this.ChannelDefaultsFtlX264);
                         this.Channel.CodecCommands = channelDefaultsFtl.CodecCommands;
                     }
                     else if (customPreset != null)
@@ -622,13 +622,13 @@ namespace NorroRa
                     var current = Utils.ParseEncoderParams(this.Channel.CodecCommands, out ffmpegParams);
                     var newer = Utils.ParseEncoderParams((isNV2 || isNVHevc ? ChannelDefaultsFtlNvenc : (isQS2 || isQS2Hevc ? ChannelDefaultsFtlQs : ChannelDefaultsFtlX264)).CodecCommands, out ffmpegParams);
                     // Only keys that are missing are added from the newer defaults; values the
-                    // user set are kept. The merged dictionary is not written back to
-                    // CodecCommands.
+                    // user set are kept, and the merged commands are written back.
                     foreach (var p in newer) {
                         if (!current.ContainsKey(p.Key)) {
                             current[p.Key] = p.Value;
                         }
                     }
+                    this.Channel.CodecCommands = current.ToString("&", ":");
                 }
             }
         }

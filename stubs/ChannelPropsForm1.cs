@@ -35,8 +35,8 @@ namespace SplitMediaLabs.Xsplit.AddinFramework
             { "msgVcodecNotSupportedForFtl", "This video encoder can't stream over FTL." },
         };
 
-        private static readonly string[] VideoCodecs = { "libx264ext", "libh264nvext", "libh264qs2ext", "libh264vce2ext", "libh264aver" };
-        private static readonly string[] VideoCodecNames = { "x264", "NVIDIA NVENC", "Intel Quick Sync", "AMD VCE", "AVerMedia H.264" };
+        private static readonly string[] VideoCodecs = { "libx264ext", "libh264nvext", "libh264qs2ext", "libh264vce2ext", "libh264aver", "libhevcnvext" };
+        private static readonly string[] VideoCodecNames = { "x264", "NVIDIA NVENC", "Intel Quick Sync", "AMD VCE", "AVerMedia H.264", "NVIDIA NVENC HEVC" };
 
         private Channel _channel;
         private StreamAuth _streamAuth;

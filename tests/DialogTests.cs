@@ -43,6 +43,8 @@ namespace NorroRa.Tests
                 Assert.Equal("CBR", mode.Text);
                 Assert.False(Ui.Get<CheckBox>(props, "chkStreamDelay").Checked);
                 Assert.Equal("libopus", Ui.Get<ComboBox>(props, "cboAudioCodec").SelectedValue);
+                // Saved by an older plug-in version: the missing FTL defaults are added.
+                Assert.Equal(X264FtlCommands, channel.CodecCommands);
             }
         }
 
@@ -124,6 +126,9 @@ namespace NorroRa.Tests
                 Assert.Equal("fast&ex:profile:main&ex:goprefdist:1", channel.Preset);
                 Assert.Equal(props.GetLocalizedText("lblNVExtra_WithData"), Ui.Get<Label>(props, "lblNVExtra").Text);
                 Assert.Equal(channel.CodecCommands, Ui.Get<string[]>(props, "_customPreset")[codec.SelectedIndex]);
+
+                codec.SelectedValue = "libhevcnvext";
+                Assert.Equal("ex:profile:main", channel.CodecCommands);
 
                 var texts = Ui.Answering(() => codec.SelectedValue = "libh264vce2ext", "okButton");
                 Assert.Equal(new[] { props.GetLocalizedText("msgVcodecNotSupportedForFtl") }, texts);
