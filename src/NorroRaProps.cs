@@ -172,8 +172,9 @@ namespace NorroRa
                     this.cboCodec.Enabled = cboCodec.Items.Count > 1;
 
                     RefreshUIAuthorizedState();
-                    // This runs on every SetChannelToUi, so a second call attaches the handler
-                    // again; Dispose removes only one subscription.
+                    // This runs on every SetChannelToUi, so the handler is detached first and stays
+                    // attached once.
+                    cboCodec1.SelectedIndexChanged -= new EventHandler(cboCodec1_SelectedIndexChanged);
                     cboCodec1.SelectedIndexChanged += new EventHandler(cboCodec1_SelectedIndexChanged);
                 }
             }
