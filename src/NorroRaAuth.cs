@@ -142,7 +142,7 @@ namespace NorroRa
     internal bool CheckAuthorizationState()
     {
       // verify that you logged in
-      return CheckAuthorizationState((IWin32Window)Parent, Parent.Text);
+      return CheckAuthorizationState(Parent, Parent.Text);
     }
 
     internal bool CheckAuthorizationState(IWin32Window owner, string text)
@@ -261,7 +261,6 @@ namespace NorroRa
     public override bool GetRtmp(out string rtmpUrl, out string streamName)
     {
       streamName = this.Channel.StreamName;
-      string preferred = this.Channel.PreferredRtmpUrl;
       bool isAutoSelect = IsAutoSelectLocation(Channel);
       rtmpUrl = "ftl://auto";
       if (isAutoSelect && string.IsNullOrEmpty(rtmpUrl))
@@ -525,7 +524,7 @@ namespace NorroRa
             if (GetBwStats(host, out avgSendBytesPerSec))
             {
               resultConfirmed = true;
-              measuredKbps = (float)avgSendBytesPerSec / 1000f * 8;
+              measuredKbps = avgSendBytesPerSec / 1000f * 8;
             }
 
             // sensible value, stop
