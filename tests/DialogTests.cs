@@ -7,7 +7,7 @@ using Xunit;
 namespace NorroRa.Tests
 {
     /// <summary>
-    /// The properties dialog, jobs 1-5 and 10: shown and used as a user does.
+    /// The properties dialog, shown and used as a user does.
     /// </summary>
     public class DialogTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 namespace NorroRa.Tests
 {
     /// <summary>
-    /// The host's calls into the stream authorization, jobs 6-9, against the signaling stand-in and
+    /// The host's calls into the stream authorization, against the signaling stand-in and
     /// the host stand-in.
     /// </summary>
     public class GoLiveTests
